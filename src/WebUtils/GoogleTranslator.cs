@@ -382,7 +382,7 @@ namespace WebUtils
                     strSending = webClient.DownloadString(translateGoogApiUrl2);
                     // Only the page text between these two literal markers is kept. An empty
                     // result skips straight to the fallback document in finally.
-                    newLanguageList = Utils.ExtractDelimitedString(strSending, "<a class=\"new sls\">", "<option value=\"pt\">", RegexOptions.ExplicitCapture);
+                    newLanguageList = StringParser.ExtractDelimitedString("<a class=\"new sls\">", "<option value=\"pt\">", strSending);
                     if (!string.IsNullOrEmpty(newLanguageList))
                     {
                         // Turns a link text followed by a "new" link into "lower CRLF upper" pairs
