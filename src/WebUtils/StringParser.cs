@@ -186,19 +186,20 @@ namespace WebUtils
 					}
 				}
 				
-				// With no delimiter found, stop is a hard cut size characters after start and ret
-				// stays null; the checked addition turns an int overflow into a cut at the text
+				// With no delimiter found, the piece is a hard cut size characters after the
+				// piece's start; the checked addition turns an int overflow into a cut at the text
 				// end.
 				if(stop < 0)
 				{
 					try
 					{
-						stop = Math.Min(txt.Length, checked(start + size));
+						stop = Math.Min(txt.Length, checked(start0 + size));
 					}
 					catch
 					{
 						stop = txt.Length;
 					}
+					ret = txt.Substring(start0, stop - start0);
 				}
 				else
 				{
@@ -289,10 +290,8 @@ namespace WebUtils
 						}
 						else
 						{
-							// A partial-word match appends the pattern rather than the matched
-							// text, so with a case-insensitive comparison its letter case follows
-							// the pattern.
-							sb.Append(pattern);
+							// A partial-word match keeps the matched text as it stands.
+							sb.Append(strTranslation, index, patternLength);
 						}
 					}
 				}
@@ -531,7 +530,7 @@ namespace WebUtils
 		/// </summary>
 		/// <param name="strText">Text to be cleaned</param>
 		/// <param name="strFormat">When empty, tags are removed and the result is trimmed</param>
-		internal static string CleanHtml(string strText, string strFormat)
+		internal static string PreserveFormat(string strText, string strFormat)
 		{
 			Hashtable entities = new Hashtable();
 			entities.Add(i.cf(388079456), i.cf(388073768));

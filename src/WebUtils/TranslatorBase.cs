@@ -60,10 +60,8 @@ namespace WebUtils
 
 		public static void ShrinkDataSet(DataSet dataset)
 		{
-			// Original table names are kept in a static array sized on first use, so it is shared
-			// by all data sets and never resized for a later one with more tables.
-			if(ShrinkColumns==null)
-				ShrinkColumns = new string[dataset.Tables.Count];
+			// Original table names are kept in a static array sized for the data set in hand.
+			ShrinkColumns = new string[dataset.Tables.Count];
 
 			char index = 'A';
 			for(int iTable = 0; iTable < dataset.Tables.Count; iTable++)
