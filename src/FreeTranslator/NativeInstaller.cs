@@ -50,7 +50,13 @@ namespace FreeTranslator
         void INSTALL(bool install)
         {
             // InstallUtil.exe supplies the "assemblypath" parameter with the full path of the
-            // assembly being installed.
+            // assembly being installed; Mono's InstallUtil hands no context, so this assembly's
+            // own path serves there.
+            if (Context == null)
+            {
+                Context = new InstallContext();
+                Context.Parameters["assemblypath"] = Assembly.GetExecutingAssembly().Location;
+            }
             string asmPath = Context.Parameters["assemblypath"];
 
 
@@ -65,7 +71,7 @@ namespace FreeTranslator
                 // The tool is looked up in the directory of the runtime that is running this
                 // installer, so it matches that framework version.
                 string runtimePath = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
-                string installPath = Path.Combine(runtimePath, "InstallUtil.exe");
+                string installPath = Path.Combine(runtimePath, "installutil.exe");
 
                 // If the tool is missing, nothing runs and no error is raised.
                 if (File.Exists(installPath))
@@ -144,19 +150,19 @@ namespace FreeTranslator
         public override void Rollback(IDictionary savedState)
         {
             base.Rollback(savedState);
-            INSTALL(true);
+            INSTALL(false);
         }
 
         public override void Uninstall(IDictionary savedState)
         {
             base.Uninstall(savedState);
-            INSTALL(true);
+            INSTALL(false);
         }
 
         public override void Install(IDictionary savedState)
         {
             base.Install(savedState);
-            INSTALL(false);
+            INSTALL(true);
         }
         #endregion
 
