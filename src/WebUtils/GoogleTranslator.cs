@@ -52,18 +52,18 @@ namespace WebUtils
                 NagUser();
 
             // The persisted document, when present, replaces the default start and end markers
-            // with the CDATA text under Url and Url2.
+            // with the CDATA text under Url/Url1 and Url/Url2.
             XmlDocument doc = TranslatorBase.LoadPersistedData();
             if (doc != null)
             {
-                XmlNode node = doc.SelectSingleNode("//Translator/Url");
+                XmlNode node = doc.SelectSingleNode("//Translator/Url/Url1");
                 if (node != null)
                 {
                     XmlCDataSection xmlcds = node.FirstChild as XmlCDataSection;
                     if (xmlcds != null)
                         StrFromSource = xmlcds.InnerText;
                 }
-                node = doc.SelectSingleNode("//Translator/Url2");
+                node = doc.SelectSingleNode("//Translator/Url/Url2");
                 if (node != null)
                 {
                     XmlCDataSection xmlcds = node.FirstChild as XmlCDataSection;
@@ -565,9 +565,8 @@ namespace WebUtils
                 ratio *= 500.0f/encodedstr.Length;
             } while (encodedstr.Length > 500);
 
-            // The text that was already encoded is encoded again, so the URI can still exceed
-            // 2070, which the check below reports by throwing.
-            var uri = urlheader + TranslatorBase.UrlUtils.UrlEncode(encodedstr);
+            // A URI longer than 2070 is reported by throwing.
+            var uri = urlheader + encodedstr;
             if (uri.Length > 2070)
             {
                 throw new InvalidOperationException("Uri is too long: " + uri + ".\r\n\r\n" + phrase);
@@ -595,9 +594,9 @@ namespace WebUtils
                     languageString = "he";
                 }
 
-                // When the JSON parses, the source language goes out through languageString, and
-                // the return value is always "ru".
-                return "ru";
+                // When the JSON parses, the detected language goes out through languageString and
+                // is returned.
+                return languageString;
             }
             else
             {

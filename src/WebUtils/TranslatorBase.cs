@@ -144,9 +144,9 @@ namespace WebUtils
 
 					try
 					{
-						// A missing, malformed or undated Kn element is ignored and _ckDate keeps
-						// its value.
-						byte[] b = Convert.FromBase64String(docK.DocumentElement["Kn"].InnerText);
+						// A missing, malformed or undated CheckDate element is ignored and _ckDate
+						// keeps its value.
+						byte[] b = Convert.FromBase64String(docK.DocumentElement["CheckDate"].InnerText);
 						string s = Encoding.UTF8.GetString(b);
 						_ckDate = DateTime.Parse(s);
 					}
