@@ -1,0 +1,187 @@
+#!/usr/bin/env python3
+"""Stand-in, not the real services: an HTTP proxy on 127.0.0.1 that the programs reach through
+http_proxy and that answers, by the request's host, for the outside services the code calls:
+
+- translate.google.com: the mobile page (POST /m), the language page (GET /m) and the JSON API
+  (POST /translate_a/t, GET /translate_a/t, GET /translate_a/single). The translation engine is a
+  plain stand-in: a small word list per language, unknown words kept as they are.
+- languagetranslator.codeplex.com over https (CONNECT): the releases page and a release page, for
+  the release given by --release. The stand-in makes its own certificate (written to --cert,
+  and reused when that file is there).
+
+Usage: python3 stubs/standin.py [--port N] [--release 1.5] [--cert FILE] [--page-without-translation]
+It prints "PORT <n>" once it listens.
+"""
+import argparse
+import html
+import json
+import os
+import re
+import ssl
+import subprocess
+import tempfile
+import urllib.parse
+from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+
+# The word lists: each English word and its word in the other languages.
+WORDS = {
+    "fr": {"hello": "bonjour", "world": "monde", "good": "bon", "morning": "matin", "cat": "chat",
+           "dog": "chien", "one": "un", "two": "deux", "thank": "merci", "house": "maison"},
+    "de": {"hello": "hallo", "world": "welt", "good": "gut", "morning": "morgen", "cat": "katze",
+           "dog": "hund", "one": "eins", "two": "zwei", "thank": "danke", "house": "haus"},
+    "es": {"hello": "hola", "world": "mundo", "good": "bueno", "morning": "mañana", "cat": "gato",
+           "dog": "perro", "one": "uno", "two": "dos", "thank": "gracias", "house": "casa"},
+    "ru": {"hello": "привет", "world": "мир", "good": "хороший", "cat": "кошка", "dog": "собака"},
+    "iw": {"hello": "שלום", "world": "עולם", "good": "טוב", "cat": "חתול", "dog": "כלב"},
+}
+NAMES = {"en": "English", "fr": "French", "de": "German", "es": "Spanish", "ru": "Russian",
+         "iw": "Hebrew"}
+WORD = re.compile(r"[^\W\d_]+")
+
+
+def vocabulary(lang):
+    """Maps the words of lang to their English words."""
+    if lang == "en":
+        return {w: w for w in WORDS["fr"]}
+    return {v: k for k, v in WORDS.get(lang, {}).items()}
+
+
+def detect(text):
+    if re.search("[\u0400-\u04ff]", text):
+        return "ru"
+    if re.search("[\u0590-\u05ff]", text):
+        return "iw"
+    words = [w.lower() for w in WORD.findall(text)]
+    counts = {lang: sum(w in vocabulary(lang) for w in words) for lang in NAMES}
+    return max(NAMES, key=lambda lang: counts[lang])
+
+
+def translate(text, source, target):
+    if not source or source == "auto":
+        source = detect(text)
+    if not target or source == target:
+        return text
+    to_english, from_english = vocabulary(source), WORDS.get(target, {})
+
+    def word(m):
+        w = m.group(0)
+        english = to_english.get(w.lower())
+        found = w if english is None else (english if target == "en" else from_english.get(english, w))
+        if found is w:
+            return w
+        if w.isupper() and len(w) > 1:
+            return found.upper()
+        return found[0].upper() + found[1:] if w[0].isupper() else found
+    return WORD.sub(word, text)
+
+
+class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"
+    tunnel_host = None
+
+    def log_message(self, *args):
+        pass
+
+    def do_CONNECT(self):
+        self.tunnel_host = self.path.split(":")[0]
+        self.send_response(200, "Connection established")
+        self.end_headers()
+        self.wfile.flush()
+        context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+        context.load_cert_chain(self.server.cert, self.server.key)
+        self.connection = context.wrap_socket(self.connection, server_side=True)
+        self.rfile = self.connection.makefile("rb")
+        self.wfile = self.connection.makefile("wb")
+        self.close_connection = False
+
+    def do_GET(self):
+        self.dispatch(None)
+
+    def do_POST(self):
+        body = self.rfile.read(int(self.headers.get("Content-Length") or 0))
+        self.dispatch(body.decode("utf-8"))
+
+    def dispatch(self, body):
+        url = urllib.parse.urlsplit(self.path)
+        host = self.tunnel_host or url.hostname or self.headers.get("Host", "").split(":")[0]
+        query = urllib.parse.parse_qs(url.query)
+        if body is not None:
+            query.update(urllib.parse.parse_qs(body, keep_blank_values=True))
+        fields = {k: v[0] for k, v in query.items()}
+        answer = getattr(self, host.replace(".", "_").replace("-", "_"), None)
+        result = answer(url.path, fields, body) if answer else None
+        if result is None:
+            result = (404, "text/plain", "not found")
+        status, kind, text = result
+        data = text.encode("utf-8")
+        self.send_response(status)
+        self.send_header("Content-Type", kind + "; charset=utf-8")
+        self.send_header("Content-Length", str(len(data)))
+        self.end_headers()
+        self.wfile.write(data)
+        self.wfile.flush()
+
+    def translate_google_com(self, path, fields, body):
+        if path == "/m" and body is not None:
+            text = fields.get("q", "")
+            done = html.escape(translate(text, fields.get("sl"), fields.get("tl"))).replace("\r\n", "<br>").replace("\n", "<br>")
+            if self.server.page_without_translation:
+                return 200, "text/html", '<html><body><div class="result-container">%s</div></body></html>\n' % done
+            return 200, "text/html", ('<html><body><div class="o1"><a href="/m?q=%s">%s</a><a class="new">%s\n</div></body></html>\n'
+                                      % (urllib.parse.quote(text), html.escape(text).replace("\n", " "), done))
+        if path == "/m":
+            options = "".join('<option value="%s">%s</option>' % (code, NAMES[code]) for code in sorted(NAMES))
+            return 200, "text/html", ('<html><body><a class="new sls">\n<div><select name="sl"><option value="auto">Detect language</option>%s</select>'
+                                      '<select name="tl">%s</select></div>\n<option value="pt">Portuguese</option></a></body></html>\n'
+                                      % (options, options))
+        if path in ("/translate_a/t", "/translate_a/single"):
+            text = fields.get("q", fields.get("text", ""))
+            source, target = fields.get("sl"), fields.get("tl")
+            lines = [text] if path == "/translate_a/t" else [line for line in text.splitlines() if line.strip()]
+            sentences = [{"trans": translate(line, source, target), "orig": line} for line in lines]
+            return 200, "application/json", json.dumps({"sentences": sentences, "src": detect(text), "server_time": 1})
+        return None
+
+    def languagetranslator_codeplex_com(self, path, fields, body):
+        release = self.server.release
+        if path == "/releases/":
+            return 200, "text/html", ('<html><body><div id="maintitle2"><span class="slvalues2_3">Version%s</span></div>\n'
+                                      '<div id="releases">\n<dl><dt><a name="r%s"></a><a href="/releases/view/%s">Release %s</a></dt></dl></div>\n</body></html>\n'
+                                      % (release, release, release, release))
+        if path == "/releases/view/" + release:
+            return 200, "text/html", ('<html><body><div id="fileDownload%s">\n<span><a href="/downloads/translator-%s.zip">Translator %s</a></span></div></body></html>\n'
+                                      % (release, release, release))
+        return None
+
+
+def make_certificate(cert):
+    """Makes a self-signed certificate for the https host, once: a later start reuses it."""
+    key = cert + ".key"
+    if os.path.exists(cert) and os.path.exists(key):
+        return key
+    subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "30",
+                    "-subj", "/CN=languagetranslator.codeplex.com", "-keyout", key, "-out", cert,
+                    "-addext", "subjectAltName=DNS:languagetranslator.codeplex.com"],
+                   check=True, capture_output=True)
+    return key
+
+
+def main():
+    parser = argparse.ArgumentParser()
+    parser.add_argument("--port", type=int, default=0)
+    parser.add_argument("--release", default="1.5")
+    parser.add_argument("--cert", default=os.path.join(tempfile.mkdtemp(), "standin.crt"))
+    parser.add_argument("--page-without-translation", action="store_true")
+    args = parser.parse_args()
+    server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
+    server.daemon_threads = True
+    server.release = args.release
+    server.page_without_translation = args.page_without_translation
+    server.cert = args.cert
+    server.key = make_certificate(args.cert)
+    print("PORT %d" % server.server_address[1], flush=True)
+    server.serve_forever()
+
+
+if __name__ == "__main__":
+    main()
