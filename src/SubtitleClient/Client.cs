@@ -181,9 +181,8 @@ namespace SubtitleClient
                     if (onlyMissingSubtitles && movieFile.oldSubtitle == string.Empty || !onlyMissingSubtitles)
                     {
                         #region Calculate moviehash
-                        // The hash is taken from the file name without its extension, not from the
-                        // file path.
-                        string movieHash = Hasher.ComputeMovieHash(Path.GetFileNameWithoutExtension(movieFile.filename));
+                        // The hash is taken from the video file itself.
+                        string movieHash = Hasher.ComputeMovieHash(movieFile.filename);
                         string movieBytesize = (new FileInfo(movieFile.filename).Length).ToString();
                         #endregion
                         foreach (string lang in tempLanguageFlags)
@@ -509,12 +508,12 @@ namespace SubtitleClient
                 }
 
                 bool NoSubLangGiven = true;
-                // Arguments are passed by position, so their order must match _Main's parameter
-                // list (destinationFolder, languages, keepOriginal, deleteOldestArchive,
-                // onlyMissingSubtitles, ...), not these variable names.
+                // Arguments are passed by position in the order of _Main's parameter list
+                // (destinationFolder, languages, keepOriginal, deleteOldestArchive,
+                // onlyMissingSubtitles, deleteUnknown, runAfterSubtitleDownloaded, recursive, ...).
                 _Main(file, saveFormat, convertLanguage(language),
-                    NoSubLangGiven, recursive, keepOriginal, deleteUnknown, keepOnlyWithMatchingSubtitle,
-                    deleteOldestArchive, extractToSourceonFoundSubtitle, extractToSourceFolder, 
+                    keepOriginal, deleteOldestArchive, NoSubLangGiven, deleteUnknown, keepOnlyWithMatchingSubtitle,
+                    recursive, extractToSourceonFoundSubtitle, extractToSourceFolder, 
                     worker, e
                     );
                 Trace.Flush();

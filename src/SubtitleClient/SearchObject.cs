@@ -1,0 +1,9 @@
+namespace SubtitleClient
+{
+    /// <summary>
+    /// A search request object of the service.
+    /// </summary>
+    public class SearchObject
+    {
+    }
+}
