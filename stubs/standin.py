@@ -8,19 +8,29 @@ http_proxy and that answers, by the request's host, for the outside services the
 - languagetranslator.codeplex.com over https (CONNECT): the releases page and a release page, for
   the release given by --release. The stand-in makes its own certificate (written to --cert,
   and reused when that file is there).
+- api.opensubtitles.org: the XML-RPC service at /xml-rpc (LogIn, SearchSubtitles, DownloadSubtitles,
+  LogOut) over the folder given by --subtitles: its videos, matched by movie hash and size, and their
+  subtitles beside them, named VIDEO.LANG.FORMAT with LANG the three-letter language ("movie.eng.srt").
 
 Usage: python3 stubs/standin.py [--port N] [--release 1.5] [--cert FILE] [--page-without-translation]
+                                [--subtitles FOLDER]
 It prints "PORT <n>" once it listens.
 """
 import argparse
+import base64
+import gzip
 import html
 import json
 import os
 import re
+import secrets
 import ssl
+import struct
 import subprocess
 import tempfile
 import urllib.parse
+import xmlrpc.client
+import xmlrpc.server
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 # The word lists: each English word and its word in the other languages.
@@ -73,6 +83,71 @@ def translate(text, source, target):
             return found.upper()
         return found[0].upper() + found[1:] if w[0].isupper() else found
     return WORD.sub(word, text)
+
+
+VIDEOS = ".avi .mkv .mp4 .rmvb .d2v .mpg .3gp .mov .swf .asf .wmv .mpeg .flv .m4v .ogm".split()
+LANG3 = {"eng": "en", "fre": "fr", "ger": "de", "spa": "es", "ita": "it", "por": "pt", "dut": "nl",
+         "rus": "ru", "heb": "he"}
+
+
+def movie_hash(path):
+    """The file's size plus the 64-bit little-endian sums of its first and last 64 KiB."""
+    size = os.path.getsize(path)
+    total = size
+    with open(path, "rb") as f:
+        for position in (0, max(0, size - 65536)):
+            f.seek(position)
+            chunk = f.read(65536)
+            total += sum(v for (v,) in struct.iter_unpack("<Q", chunk[:len(chunk) // 8 * 8]))
+    return "%016x" % (total & 0xFFFFFFFFFFFFFFFF)
+
+
+class Subtitles:
+    """The XML-RPC calls of the subtitle service, over the videos and subtitles of a folder."""
+
+    def __init__(self, folder):
+        self.folder = folder
+        self.tokens = set()
+
+    def LogIn(self, username, password, language, useragent):
+        token = secrets.token_hex(13)
+        self.tokens.add(token)
+        return {"token": token, "status": "200 OK", "seconds": 0.0}
+
+    def LogOut(self, token):
+        self.tokens.discard(token)
+        return {"status": "200 OK", "seconds": 0.0}
+
+    def check(self, token):
+        if token not in self.tokens:
+            raise xmlrpc.client.Fault(401, "Unauthorized")
+
+    def subtitles(self):
+        names = sorted(os.listdir(self.folder)) if self.folder else []
+        for video in (n for n in names if os.path.splitext(n)[1].lower() in VIDEOS):
+            path = os.path.join(self.folder, video)
+            base = os.path.splitext(video)[0]
+            for name in names:
+                parts = name[len(base) + 1:].split(".")
+                if name.startswith(base + ".") and len(parts) == 2 and parts[0] in LANG3:
+                    yield {"IDSubtitleFile": name, "SubFileName": name, "MovieHash": movie_hash(path),
+                           "MovieByteSize": str(os.path.getsize(path)), "MovieReleaseName": base,
+                           "SubLanguageID": parts[0], "ISO639": LANG3[parts[0]], "SubFormat": parts[1]}
+
+    def SearchSubtitles(self, token, movies):
+        self.check(token)
+        found = [s for m in movies for s in self.subtitles()
+                 if (s["MovieHash"], s["MovieByteSize"], s["SubLanguageID"]) == (m["moviehash"], str(m["moviebytesize"]), m["sublanguageid"])]
+        return {"status": "200 OK", "data": found, "seconds": 0.01}
+
+    def DownloadSubtitles(self, token, ids):
+        self.check(token)
+        known = {s["IDSubtitleFile"] for s in self.subtitles()}
+        data = []
+        for name in (i for i in ids if i in known):
+            with open(os.path.join(self.folder, name), "rb") as f:
+                data.append({"idsubtitlefile": name, "data": base64.b64encode(gzip.compress(f.read())).decode()})
+        return {"status": "200 OK", "data": data, "seconds": 0.01}
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -142,6 +217,11 @@ class Handler(BaseHTTPRequestHandler):
             return 200, "application/json", json.dumps({"sentences": sentences, "src": detect(text), "server_time": 1})
         return None
 
+    def api_opensubtitles_org(self, path, fields, body):
+        if path == "/xml-rpc" and body is not None:
+            return 200, "text/xml", self.server.xmlrpc._marshaled_dispatch(body.encode("utf-8")).decode("utf-8")
+        return None
+
     def languagetranslator_codeplex_com(self, path, fields, body):
         release = self.server.release
         if path == "/releases/":
@@ -172,12 +252,15 @@ def main():
     parser.add_argument("--release", default="1.5")
     parser.add_argument("--cert", default=os.path.join(tempfile.mkdtemp(), "standin.crt"))
     parser.add_argument("--page-without-translation", action="store_true")
+    parser.add_argument("--subtitles")
     args = parser.parse_args()
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
     server.daemon_threads = True
     server.release = args.release
     server.page_without_translation = args.page_without_translation
     server.cert = args.cert
+    server.xmlrpc = xmlrpc.server.SimpleXMLRPCDispatcher(allow_none=True)
+    server.xmlrpc.register_instance(Subtitles(args.subtitles))
     server.key = make_certificate(args.cert)
     print("PORT %d" % server.server_address[1], flush=True)
     server.serve_forever()
