@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using WebUtils;
 using Xunit;
 
 // The translator keeps its state in statics and the stand-in is reached through one proxy setting.
@@ -77,32 +80,53 @@ sealed class StandIn : IDisposable
 
 /// <summary>
 /// Runs a job in a process of its own, where this assembly is the entry assembly (as a host
-/// program's is): Tests.exe IsNewVersion.
+/// program's is): Tests.exe IsNewVersion, or Tests.exe Reset.
 /// </summary>
 static class Program
 {
     static int Main(string[] args)
     {
+        if (args[0] == "Reset")
+        {
+            // Clicks Yes in the reminder, so that no box waits for a click.
+            bool shown = false;
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    foreach (Button yes in form.Controls.OfType<Button>().Where(b => b.Text == "Yes").ToArray())
+                    {
+                        shown = true;
+                        yes.PerformClick();
+                    }
+            };
+            timer.Start();
+            TranslatorBase.CreateProvider(null, TranslatorProvider.Google, "en", "fr").Reset();
+            Console.WriteLine("{0} {1:yyyy-MM-dd}", shown, TranslatorBase._ckDate);
+            return 0;
+        }
         string url;
         float online;
-        bool isNew = WebUtils.Utils.IsNewVersion(out url, out online);
+        bool isNew = Utils.IsNewVersion(out url, out online);
         Console.WriteLine("{0} {1} {2}", isNew, url, online.ToString(System.Globalization.CultureInfo.InvariantCulture));
         return 0;
     }
 
     /// <summary>
-    /// Runs Tests.exe with the arguments and returns what it printed.
+    /// Runs Tests.exe, by default the one of this build, with the arguments and returns what it
+    /// printed last.
     /// </summary>
-    public static string Run(string arguments)
+    public static string Run(string arguments, string exe = null)
     {
-        ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("\"{0}\" {1}", new Uri(typeof(Program).Assembly.CodeBase).LocalPath, arguments));
+        ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("\"{0}\" {1}", exe ?? new Uri(typeof(Program).Assembly.CodeBase).LocalPath, arguments));
         psi.UseShellExecute = false;
         psi.RedirectStandardOutput = true;
         using (Process pc = Process.Start(psi))
         {
             string output = pc.StandardOutput.ReadToEnd();
             pc.WaitForExit();
-            return output.Trim();
+            return output.Trim().Split('\n').Last();
         }
     }
 }
