@@ -127,16 +127,17 @@ class Subtitles:
         for video in (n for n in names if os.path.splitext(n)[1].lower() in VIDEOS):
             path = os.path.join(self.folder, video)
             base = os.path.splitext(video)[0]
+            movie = {"MovieHash": movie_hash(path), "MovieByteSize": str(os.path.getsize(path)), "MovieReleaseName": base}
             for name in names:
                 parts = name[len(base) + 1:].split(".")
                 if name.startswith(base + ".") and len(parts) == 2 and parts[0] in LANG3:
-                    yield {"IDSubtitleFile": name, "SubFileName": name, "MovieHash": movie_hash(path),
-                           "MovieByteSize": str(os.path.getsize(path)), "MovieReleaseName": base,
+                    yield {**movie, "IDSubtitleFile": name, "SubFileName": name,
                            "SubLanguageID": parts[0], "ISO639": LANG3[parts[0]], "SubFormat": parts[1]}
 
     def SearchSubtitles(self, token, movies):
         self.check(token)
-        found = [s for m in movies for s in self.subtitles()
+        subtitles = list(self.subtitles())
+        found = [s for m in movies for s in subtitles
                  if (s["MovieHash"], s["MovieByteSize"], s["SubLanguageID"]) == (m["moviehash"], str(m["moviebytesize"]), m["sublanguageid"])]
         return {"status": "200 OK", "data": found, "seconds": 0.01}
 

@@ -10,6 +10,7 @@ using System.Net;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Security;
 using System.Text;
 using System.Xml;
 
@@ -73,7 +74,7 @@ namespace CookComputing.XmlRpc
         private object Call(MethodInfo method, object[] args)
         {
             StringBuilder xml = new StringBuilder("<?xml version=\"1.0\"?><methodCall><methodName>");
-            xml.Append(SecurityElementEscape(method.Name)).Append("</methodName><params>");
+            xml.Append(SecurityElement.Escape(method.Name)).Append("</methodName><params>");
             foreach (object arg in args)
             {
                 xml.Append("<param>");
@@ -105,16 +106,11 @@ namespace CookComputing.XmlRpc
             return ReadValue((XmlElement)response.SelectSingleNode("/methodResponse/params/param/value"), method.ReturnType);
         }
 
-        private static string SecurityElementEscape(string text)
-        {
-            return System.Security.SecurityElement.Escape(text);
-        }
-
         private static void WriteValue(StringBuilder xml, object value)
         {
             xml.Append("<value>");
             if (value == null || value is string)
-                xml.Append("<string>").Append(SecurityElementEscape((string)value ?? string.Empty)).Append("</string>");
+                xml.Append("<string>").Append(SecurityElement.Escape((string)value ?? string.Empty)).Append("</string>");
             else if (value is bool)
                 xml.Append("<boolean>").Append((bool)value ? "1" : "0").Append("</boolean>");
             else if (value is int || value is short || value is byte)
@@ -152,7 +148,7 @@ namespace CookComputing.XmlRpc
 
         private static void WriteMember(StringBuilder xml, string name, object value)
         {
-            xml.Append("<member><name>").Append(SecurityElementEscape(name)).Append("</name>");
+            xml.Append("<member><name>").Append(SecurityElement.Escape(name)).Append("</name>");
             WriteValue(xml, value);
             xml.Append("</member>");
         }
