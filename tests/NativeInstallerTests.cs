@@ -14,6 +14,10 @@ public class NativeInstallerTests
         installer.Context = new InstallContext();
         var ex = Assert.Throws<InstallException>(() => installer.Install(new Hashtable()));
         Assert.Equal("No assembly specified.", ex.Message);
+
+        // A run that the installer started on its own assembly starts no further runs.
+        installer.Context = new InstallContext(null, new[] { "UseMultiCultures" });
+        installer.Install(new Hashtable());
     }
 
     [Theory]

@@ -57,6 +57,10 @@ namespace FreeTranslator
                 Context = new InstallContext();
                 Context.Parameters["assemblypath"] = Assembly.GetExecutingAssembly().Location;
             }
+            // A run that this installer started on its own assembly carries /UseMultiCultures and
+            // starts no further runs, so the runs do not nest without end.
+            if (Context.Parameters.ContainsKey("UseMultiCultures"))
+                return;
             string asmPath = Context.Parameters["assemblypath"];
 
 
@@ -79,13 +83,13 @@ namespace FreeTranslator
                     ProcessStartInfo psi = null;
                     if (install)
                     {
-                        // This run passes only the file name without extension, so it is resolved
-                        // against the working directory set below.
-                        psi = new ProcessStartInfo(installPath, string.Format("/UseMultiCultures \"{0}\"", Path.GetFileNameWithoutExtension(asmPath)));
+                        // This run passes only the file name, so it is resolved against the
+                        // working directory set below.
+                        psi = new ProcessStartInfo(installPath, string.Format("/UseMultiCultures \"{0}\"", Path.GetFileName(asmPath)));
                     }
                     else
                     {
-                        psi = new ProcessStartInfo(installPath, string.Format("/u \"{0}\"", asmPath));
+                        psi = new ProcessStartInfo(installPath, string.Format("/u /UseMultiCultures \"{0}\"", asmPath));
                     }
                     // The working directory is the folder of this assembly, which is needed for
                     // the bare name above to resolve.
@@ -97,16 +101,19 @@ namespace FreeTranslator
                     pc = Process.Start(psi);
 
                     pc.WaitForExit();
+                    pc.Dispose();
                     psi.Arguments = install ? "/dtg Google" : "/u /dtg Google";
 
                     pc = Process.Start(psi);
 
                     pc.WaitForExit();
+                    pc.Dispose();
                     psi.Arguments = install ? "/dtg Microsoft" : "/u /dtg Microsoft";
 
                     pc = Process.Start(psi);
 
                     pc.WaitForExit();
+                    pc.Dispose();
                 }
             }
             catch (Exception ex)
