@@ -4,7 +4,8 @@ http_proxy and that answers, by the request's host, for the outside services the
 
 - translate.google.com: the mobile page (POST /m), the language page (GET /m) and the JSON API
   (POST /translate_a/t, GET /translate_a/t, GET /translate_a/single). The translation engine is a
-  plain stand-in: a small word list per language, unknown words kept as they are.
+  plain stand-in: a small word list per language, unknown words kept as they are. A language code
+  in the query that it does not know is answered with 400.
 - languagetranslator.codeplex.com over https (CONNECT): the releases page and a release page, for
   the release given by --release. The stand-in makes its own certificate (written to --cert,
   and reused when that file is there).
@@ -13,7 +14,7 @@ http_proxy and that answers, by the request's host, for the outside services the
   subtitles beside them, named VIDEO.LANG.FORMAT with LANG the three-letter language ("movie.eng.srt").
 
 Usage: python3 stubs/standin.py [--port N] [--release 1.5] [--cert FILE] [--page-without-translation]
-                                [--subtitles FOLDER]
+                                [--api-without-json] [--subtitles FOLDER]
 It prints "PORT <n>" once it listens.
 """
 import argparse
@@ -46,6 +47,7 @@ WORDS = {
 }
 NAMES = {"en": "English", "fr": "French", "de": "German", "es": "Spanish", "ru": "Russian",
          "iw": "Hebrew"}
+LANGUAGES = set(NAMES) | {"auto"}
 WORD = re.compile(r"[^\W\d_]+")
 
 
@@ -198,6 +200,9 @@ class Handler(BaseHTTPRequestHandler):
         self.wfile.flush()
 
     def translate_google_com(self, path, fields, body):
+        query = urllib.parse.parse_qs(urllib.parse.urlsplit(self.path).query)
+        if any(code not in LANGUAGES for key in ("sl", "tl") for code in query.get(key, [])):
+            return 400, "text/plain", "unknown language"
         if path == "/m" and body is not None:
             text = fields.get("q", "")
             done = html.escape(translate(text, fields.get("sl"), fields.get("tl"))).replace("\r\n", "<br>").replace("\n", "<br>")
@@ -214,6 +219,8 @@ class Handler(BaseHTTPRequestHandler):
             text = fields.get("q", fields.get("text", ""))
             source, target = fields.get("sl"), fields.get("tl")
             lines = [text] if path == "/translate_a/t" else [line for line in text.splitlines() if line.strip()]
+            if self.server.api_without_json:
+                return 200, "text/html", "<html><body>The service is busy.</body></html>\n"
             sentences = [{"trans": translate(line, source, target), "orig": line} for line in lines]
             return 200, "application/json", json.dumps({"sentences": sentences, "src": detect(text), "server_time": 1})
         return None
@@ -253,12 +260,14 @@ def main():
     parser.add_argument("--release", default="1.5")
     parser.add_argument("--cert", default=os.path.join(tempfile.mkdtemp(), "standin.crt"))
     parser.add_argument("--page-without-translation", action="store_true")
+    parser.add_argument("--api-without-json", action="store_true")
     parser.add_argument("--subtitles")
     args = parser.parse_args()
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
     server.daemon_threads = True
     server.release = args.release
     server.page_without_translation = args.page_without_translation
+    server.api_without_json = args.api_without_json
     server.cert = args.cert
     server.xmlrpc = xmlrpc.server.SimpleXMLRPCDispatcher(allow_none=True)
     server.xmlrpc.register_instance(Subtitles(args.subtitles))

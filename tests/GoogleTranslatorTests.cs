@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
 using WebUtils;
 using Xunit;
@@ -19,12 +20,24 @@ public class GoogleTranslatorTests
         return TranslatorBase.CreateProvider(null, TranslatorProvider.Google, from, to);
     }
 
+    /// <summary>
+    /// Runs the translation on another thread and fails when it has not ended within a minute.
+    /// </summary>
+    private static string Ended(Func<string> translate)
+    {
+        Task<string> task = Task.Run(translate);
+        Assert.True(task.Wait(60000), "The translation did not end.");
+        return task.Result;
+    }
+
     [Fact]
     public void Translate_PageMode()
     {
         using (new StandIn())
         {
-            Assert.Equal("Bonjour bon monde", Provider("en", "fr").Translate("Hello good world"));
+            // Each response is closed, so the connections do not run out.
+            for (int n = 0; n < 30; n++)
+                Assert.Equal("Bonjour bon monde", Ended(() => Provider("en", "fr").Translate("Hello good world")));
             Assert.Equal("Hallo welt", Provider("fr", "de").Translate("Bonjour monde"));
             Assert.False(GoogleTranslator._bUseGoogleApi);
         }
@@ -49,6 +62,16 @@ public class GoogleTranslatorTests
         GoogleTranslator._bUseGoogleApi = true;
         using (new StandIn())
             Assert.Equal("Gut<BR>Hund", Provider("en", "de").Translate("Good\r\nDog"));
+    }
+
+    [Fact]
+    public void Translate_ApiMode_GivesEmptyTextWhenTheServiceFails()
+    {
+        GoogleTranslator._bUseGoogleApi = true;
+        using (new StandIn("--api-without-json"))
+            Assert.Equal("", Provider("en", "de").Translate("Good dog"));
+        // Without the service, the tries run out.
+        Assert.Equal("", Ended(() => Provider("en", "de").Translate("Good dog")));
     }
 
     [Fact]
@@ -126,6 +149,8 @@ public class GoogleTranslatorTests
         {
             Assert.Equal("False https://languagetranslator.codeplex.com/releases/ " + version.Major, Program.Run("IsNewVersion"));
         }
+        // Without the service, the error is shown with no form open and the check gives false.
+        Assert.Equal("False https://languagetranslator.codeplex.com/releases/ 0", Program.Run("IsNewVersion"));
     }
 
     /// <summary>

@@ -22,6 +22,7 @@ public class HelperTests
         Assert.Equal(new[] { "Auto", "Google", "Bable Fish" }, list.Select(p => p.Value));
         Assert.Equal(TranslatorProvider.BableFish, list[2].Key);
         Assert.Throws<ApplicationException>(() => EnumHelper.EnumToList<int>());
+        Assert.Equal("7", EnumHelper.GetDescription((TranslatorProvider)7));
     }
 
     [Fact]
@@ -70,6 +71,7 @@ public class HelperTests
         orders.Columns.Add("ID", typeof(int));
         orders.Columns.Add("CustomerID", typeof(int));
         orders.Columns.Add("Amount", typeof(int));
+        orders.Columns.Add("Twice", typeof(int), "Amount * 2");
         orders.Rows.Add(10, 2, 5);
         orders.Rows.Add(11, 1, 7);
         orders.Rows.Add(12, 2, 9);
@@ -82,10 +84,10 @@ public class HelperTests
     {
         DataSet ds = Orders();
         DataTable dt;
-        Assert.True(new DataSetHelper(ds).SelectJoinInto("Joined", ds.Tables["Orders"], "Amount Total, CustOrders.Name Customer", "Amount > 5", "Amount DESC", out dt));
+        Assert.True(new DataSetHelper(ds).SelectJoinInto("Joined", ds.Tables["Orders"], "Amount Total, Twice, CustOrders.Name Customer", "Amount > 5", "Amount DESC", out dt));
         Assert.Same(dt, ds.Tables["Joined"]);
-        Assert.Equal(new[] { "Total", "Customer" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-        Assert.Equal(new object[] { 9, "Bob", 7, "Ann" }, dt.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
+        Assert.Equal(new[] { "Total", "Twice", "Customer" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        Assert.Equal(new object[] { 9, 18, "Bob", 7, 14, "Ann" }, dt.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
     }
 
     [Fact]

@@ -86,22 +86,23 @@ static class Program
 {
     static int Main(string[] args)
     {
+        // Clicks Yes in the reminder and OK in the version check's error, so that no box waits
+        // for a click.
+        bool shown = false;
+        Timer timer = new Timer();
+        timer.Interval = 100;
+        timer.Tick += (sender, e) =>
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                foreach (Button yes in form.Controls.OfType<Button>().Where(b => b.Text == "Yes" || b.Text == "OK").ToArray())
+                {
+                    shown = true;
+                    yes.PerformClick();
+                }
+        };
+        timer.Start();
         if (args[0] == "Reset")
         {
-            // Clicks Yes in the reminder, so that no box waits for a click.
-            bool shown = false;
-            Timer timer = new Timer();
-            timer.Interval = 100;
-            timer.Tick += (sender, e) =>
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                    foreach (Button yes in form.Controls.OfType<Button>().Where(b => b.Text == "Yes").ToArray())
-                    {
-                        shown = true;
-                        yes.PerformClick();
-                    }
-            };
-            timer.Start();
             TranslatorBase.CreateProvider(null, TranslatorProvider.Google, "en", "fr").Reset();
             Console.WriteLine("{0} {1:yyyy-MM-dd}", shown, TranslatorBase._ckDate);
             return 0;

@@ -21,7 +21,7 @@ namespace WebUtils
         public enum EditMessages
         {
             EM_LINEINDEX = 187,
-            EM_LINEFROMCHAR = 193,
+            EM_LINEFROMCHAR = 201,
             EM_FIRSTVISIBLELINE = 206,
             EM_CharFromPos = 215,
             EM_LINESCROLL = 182,
@@ -181,9 +181,11 @@ namespace WebUtils
                     gThis = Graphics.FromHdc(dcThis);
                     if (gThis != null)
                     {
-                        StringFormat sf = new StringFormat(StringFormatFlags.NoClip);
-                        sf.Alignment = StringAlignment.Center;
-                        gThis.DrawString(_OverlayedText, f, sb, new RectangleF(new Point(ClientRectangle.X, ClientRectangle.Y + ClientRectangle.Height / 2), new SizeF(ClientRectangle.Width, ClientRectangle.Height / 2)), sf);
+                        using (StringFormat sf = new StringFormat(StringFormatFlags.NoClip))
+                        {
+                            sf.Alignment = StringAlignment.Center;
+                            gThis.DrawString(_OverlayedText, f, sb, new RectangleF(new Point(ClientRectangle.X, ClientRectangle.Y + ClientRectangle.Height / 2), new SizeF(ClientRectangle.Width, ClientRectangle.Height / 2)), sf);
+                        }
                     }
                 }
                 finally

@@ -102,9 +102,10 @@ namespace WebUtils
                     col = SourceTable.ParentRelations[fldMapList[field].RelationName].ParentTable.Columns[fldMapList[field].SourceFieldName];
                 try
                 {
-                    // Copies type and expression only; constraints, defaults and AllowDBNull of
-                    // the source column are not carried over.
-                    dt.Columns.Add(fldMapList[field].DestFieldName, col.DataType, col.Expression);
+                    // Copies the type only, so a computed source column gives a plain column that
+                    // FillData fills; constraints, defaults and AllowDBNull of the source column
+                    // are not carried over.
+                    dt.Columns.Add(fldMapList[field].DestFieldName, col.DataType);
                 }
                 catch
                 {
@@ -116,7 +117,7 @@ namespace WebUtils
                     // The counter is shared by all clashes in this table, so two clashing "ID"
                     // fields become "ID1" and "ID2". If the suffixed name also exists, this second
                     // Add throws out of the method.
-                    dt.Columns.Add(fldMapList[field].DestFieldName + NameConflicts.ToString(), col.DataType, col.Expression);
+                    dt.Columns.Add(fldMapList[field].DestFieldName + NameConflicts.ToString(), col.DataType);
                     FieldMap fm = fldMapList[field];
                     fm.NameConflict = NameConflicts;
                     // FieldMap is a struct, so the list element has to be copied, changed and

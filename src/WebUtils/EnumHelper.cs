@@ -44,10 +44,11 @@ namespace WebUtils
             if (value == null)
                 throw new ArgumentNullException("value");
             // For a value that matches no single named member, such as a combined flag, ToString
-            // does not give a field name. In that case GetField returns null.
+            // does not give a field name. In that case GetField returns null and the text of
+            // ToString is the description.
             string desc = value.ToString();
             FieldInfo fi = value.GetType().GetField(desc);
-            DescriptionAttribute attribute = Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute)) as DescriptionAttribute;
+            DescriptionAttribute attribute = fi == null ? null : Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute)) as DescriptionAttribute;
             if (attribute != null)
                 desc = attribute.Description;
             return desc;

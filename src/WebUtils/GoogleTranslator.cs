@@ -208,7 +208,7 @@ namespace WebUtils
                 {
                     {
                         GoogleResult httpresult;
-                        var c = new WebClient();
+                        using (var c = new WebClient())
                         {
                             c.Headers.Add(HttpRequestHeader.UserAgent, "Mozilla");
 
@@ -298,9 +298,9 @@ namespace WebUtils
                         if (!parsed)
                         {
                             parsed = previewTranslation(strText);
-                            // Tries are counted only when a response arrived but gave empty
-                            // output. The fourth such try ends the call, with the original text
-                            // when the preview succeeded and an empty string otherwise.
+                            // A response that gave empty output counts as a try. The fourth try
+                            // ends the call, with the original text when the preview succeeded
+                            // and an empty string otherwise.
                             if (tries++ >= 3)
                             {
                                 return
@@ -310,9 +310,16 @@ namespace WebUtils
                             }
                         }
                     }
+                    // A failed request counts as a try too; the fourth one ends the call with an
+                    // empty string.
+                    else if (tries++ >= 3)
+                    {
+                        return output = string.Empty;
+                    }
                     // When the mobile page mode fails, it switches for good to the API mode and
                     // clears both markers. The loop repeats only while in API mode, so a failed
-                    // mobile attempt is retried once through the API, and API failures repeat.
+                    // mobile attempt is retried through the API, and API failures repeat up to the
+                    // fourth try.
                     if (!parsed && !_bUseGoogleApi)
                     {
                         StrTargetSource = null;
@@ -379,7 +386,7 @@ namespace WebUtils
 
                 using (WebClient webClient = new WebClient())
                 {
-                    strSending = webClient.DownloadString(translateGoogApiUrl2);
+                    strSending = webClient.DownloadString(string.Format(translateGoogApiUrl2, "auto", "en"));
                     // Only the page text between these two literal markers is kept. An empty
                     // result skips straight to the fallback document in finally.
                     newLanguageList = StringParser.ExtractDelimitedString("<a class=\"new sls\">", "<option value=\"pt\">", strSending);
@@ -480,8 +487,10 @@ namespace WebUtils
             if (_bUseGoogleApi)
             {
                 GoogleResult result = Parse(Content);
-                // Translations of all sentences are joined without separators.
-                result.sentences.ForEach(t => output += t.trans);
+                // Translations of all sentences are joined without separators; a response that is
+                // no JSON gives no output.
+                if (result != null)
+                    result.sentences.ForEach(t => output += t.trans);
 
                 // For this particular response the text between "translated-text" and "raw"
                 // replaces the joined sentences.

@@ -390,6 +390,12 @@ namespace WebUtils
 			}
 			catch (Exception e)
 			{
+				m_strExceptions = e.Message;
+			}
+			finally
+			{
+				// Closing the response closes its stream and frees the connection.
+				reponse.Close();
 			}
 				
 			/// Indicate pass or failure.
@@ -403,7 +409,8 @@ namespace WebUtils
 		private HttpWebRequest createHttpWebReponse()
 		{
 		
-			string requestURL = Url;
+			// The URL's {0} and {1} take the source and target language.
+			string requestURL = string.Format(Url, FromLang, ToLang);
 			if(! requestURL.StartsWith("http://")) {
 				requestURL = "http://" + requestURL;
 			}

@@ -84,10 +84,10 @@ namespace WebUtils
                         // Only Major and Minor are compared, so builds that differ only in build
                         // or revision number never count as newer.
                         Version verCode = asmCode.GetName().Version;
-                        float decCodeVer = float.Parse(String.Format("{0}.{1}", verCode.Major, verCode.Minor), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture);
                         // The assignment stores the comparison itself, so result is true only when
-                        // the online version is strictly greater.
-                        if (result = decCodeVer < onlineVersion)
+                        // the online version is strictly greater; versions compare part by part,
+                        // so 1.10 is newer than 1.9.
+                        if (result = new Version(verCode.Major, verCode.Minor) < new Version(strVersion))
                         {
                             // Get the Download URL 
                             string strDownloadUrl = strWebText.ExtractString(@"<div id=""releases""[^>]*>(?:(\s*<[^>]*>)*)*<dt>(?:(\s*<[^>]*>)*)*<a\s*name=""[^>]*>(?:(\s*<[^>]*>)*)*<a\s*href=""(?<DownloadURL>[^""]*)""", "DownloadURL", RegexOptions.Multiline);
@@ -113,9 +113,9 @@ namespace WebUtils
             }
             catch (Exception ex)
             {
-                // This needs at least one open form, or the index throws out of the catch; result
-                // keeps whatever value it had when the exception was raised.
-                System.Windows.Forms.MessageBox.Show(System.Windows.Forms.Application.OpenForms[0], ex.Message, "Version");
+                // The message is owned by the first open form, if there is one; result keeps
+                // whatever value it had when the exception was raised.
+                System.Windows.Forms.MessageBox.Show(System.Windows.Forms.Application.OpenForms.Count > 0 ? System.Windows.Forms.Application.OpenForms[0] : null, ex.Message, "Version");
             }
             return result;
         }
