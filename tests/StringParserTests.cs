@@ -23,6 +23,8 @@ public class StringParserTests
         Assert.Equal("abcd", StringParser.GetPagedText("abcdefghij", 4, 0, out stop));
         Assert.Equal(4, stop);
         Assert.Equal("efgh", StringParser.GetPagedText("abcdefghij", 4, stop, out stop));
+        Assert.Equal("abcd", StringParser.GetPagedText("abcdefghij", 4, 0, out stop, ";"));
+        Assert.Equal(4, stop);
         Assert.Equal("a;b;", StringParser.GetPagedText("a;b;cdef", 5, 0, out stop, ";"));
     }
 

@@ -271,21 +271,21 @@ namespace WebUtils
 						if( inWordAhead &&  inWordBehide)
 						{
 							//We remain string case
+							string sReplacement = replacement;
 							if(comparisonType == StringComparison.OrdinalIgnoreCase)
 							{
 								
 								// For case-insensitive matches the replacement takes on all-upper
 								// or all-lower case when the matched text has it; mixed case keeps
-								// the replacement as given. The changed case carries into later
-								// matches, because replacement itself is reassigned.
+								// the replacement as given, whatever earlier matches had.
 								string sChild = strTranslation.Substring(index, patternLength);
 								if(sChild == sChild.ToUpper())
-									replacement = replacement.ToUpper();
+									sReplacement = replacement.ToUpper();
 								if(sChild.Equals(sChild.ToLower()))
-                                    replacement = replacement.ToLower();
+                                    sReplacement = replacement.ToLower();
 							}
 							
-							sb.Append(replacement);
+							sb.Append(sReplacement);
 							m =true;
 						}
 						else
@@ -392,9 +392,10 @@ namespace WebUtils
 						{
 							try
 							{
+								// The link is resolved against the base URL, so a relative path
+								// lands under its folder and an absolute link stays as it is.
 								UriBuilder u = new UriBuilder(tagWords);
-								u.Path = strTran;
-								strTran = u.Uri.ToString();
+								strTran = new Uri(u.Uri, strTran).ToString();
 							}
 							catch(Exception e)
 							{
@@ -427,9 +428,10 @@ namespace WebUtils
 						{
 							try
 							{
+								// The link is resolved against the base URL, so a relative path
+								// lands under its folder and an absolute link stays as it is.
 								UriBuilder u = new UriBuilder(tagWords);
-								u.Path = strTran;
-								strTran = u.Uri.ToString();
+								strTran = new Uri(u.Uri, strTran).ToString();
 							}
 							catch(Exception e)
 							{
@@ -520,7 +522,7 @@ namespace WebUtils
 			{
 				int last = sData.LastIndexOf(" ");
 				if(last > first)
-					return sData.Substring(first, last - first - 1);
+					return sData.Substring(first + 1, last - first - 1);
 			}
 			return sData;
 		}
@@ -548,8 +550,8 @@ namespace WebUtils
 			/// Turn the escaped hexadecimal character codes into characters.
 			int index = strText.IndexOf(i.cf(388077696));
 			// Each escape found is taken as a six-character sequence: two marker characters and
-			// four hex digits read as a UTF-16 code unit. Digits that do not parse are dropped
-			// along with the marker.
+			// four hex digits read as a UTF-16 code unit. Digits that do not parse, or an escape
+			// cut short by the end of the text, are dropped along with the marker.
 			if(index >= 0)
 			{
 				StringBuilder sb = new StringBuilder(strText.Length);
@@ -560,9 +562,9 @@ namespace WebUtils
 					// each escape.
 					sb.Append(strText.Substring(last, index - last));
 					ushort code;
-					if(ushort.TryParse(strText.Substring(index + 2, 4), NumberStyles.AllowHexSpecifier, null, out code))
+					if(index + 6 <= strText.Length && ushort.TryParse(strText.Substring(index + 2, 4), NumberStyles.AllowHexSpecifier, null, out code))
 						sb.Append((char)code);
-					last = index + 6;
+					last = Math.Min(index + 6, strText.Length);
 					index = strText.IndexOf(i.cf(388077696), last);
 				}
 				if(strText.Length - last > 0)
@@ -645,10 +647,10 @@ namespace WebUtils
 			sp.Clear(i.cf(388077803), " ");
 			sp.Clear(i.cf(388077648), "&nbsp;");
 
-			// Trimming applies only to the no-format result; a formatted result is returned before
-			// the final replacements, which are not read back.
+			// The final replacements are read back; trimming applies only to the no-format result.
+			strText = sp.GetContent();
 			if(string.IsNullOrEmpty(strFormat))
-				strText = sp.GetContent().Trim();
+				strText = strText.Trim();
 
 			return strText;
 		}
@@ -662,14 +664,14 @@ namespace WebUtils
 				new StringParser(sData);
 
 			while (sp.extractToIgnoreCase(
-				"< STYLE",
+				"<STYLE",
 				ref before))
 			{
 				// Text before each style tag is kept; the block up to and including the closing
 				// tag is dropped.
 				text += before;
 				/// Search for the end of the style tag.
-				if (false == sp.SkipToEndOflTag("< /STYLE >"))
+				if (false == sp.SkipToEndOflTag("</STYLE>"))
 				{
 					// An unclosed style block returns the original input unchanged.
 					sp.SetContent(text);
@@ -864,9 +866,10 @@ namespace WebUtils
 		/// </summary>
 		private  int ClearIgnoreCase(string strChanged, string strChange)
 		{
-			 // The lower-case copy and parse position are left unchanged, so any later
-			 // case-insensitive search uses the old content.
+			 // The lower-case copy follows the new content, so a later case-insensitive search
+			 // finds positions that fit it; the parse position is left unchanged.
 			 _strContent = ReplaceIgnoreCase(_strContent, strChanged, strChange, StringComparison.OrdinalIgnoreCase);
+			 _strContentLower = _strContent.ToLower();
 
 			 return 0;
 		}
