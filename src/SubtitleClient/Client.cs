@@ -417,7 +417,7 @@ namespace SubtitleClient
             , BackgroundWorker worker
             , DoWorkEventArgs e)
         {
-            TextWriterTraceListener listner;
+            TextWriterTraceListener listner = null;
             MovieFile._lastSubtitleFileName = string.Empty;
             try
             {
@@ -436,9 +436,8 @@ namespace SubtitleClient
                     return 1;
                 }
                 List<string> list = new List<string>(args);
-                // The ForEach has no effect on the list, because _ only reassigns its own
-                // parameter.
-                list.ForEach(_);
+                // Flags are lower-cased, so upper-case flags are recognized too.
+                list = list.ConvertAll(_);
                 bool recursive = false, deleteUnknown = false, deleteOldestArchive = false;
                 bool keepOriginal = false, keepOnlyWithMatchingSubtitle = false;
                 string saveFormat = string.Empty, language = string.Empty;
@@ -524,11 +523,16 @@ namespace SubtitleClient
                 worker.ReportProgress(2, string.Format("Client Error : 357 [{0}] {1}\r\n{2}", ex.GetType().ToString(), ex.Message, ex.StackTrace));
                 throw;
             }
+            finally
+            {
+                // Each call removes its own listener, so traces are not written once per call.
+                Trace.Listeners.Remove(listner);
+            }
         }
 
         /// <summary>
-        /// Reassigning s does not change the caller's string, so list entries keep their case.
+        /// Lower-cases an argument; a "-r:" destination folder keeps its case.
         /// </summary>
-        static void _(string s) { s = s.ToLower(); }
+        static string _(string s) { return s.StartsWith("-r:") ? s : s.ToLower(); }
     }
 }
