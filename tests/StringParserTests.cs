@@ -25,6 +25,9 @@ public class StringParserTests
         Assert.Equal("efgh", StringParser.GetPagedText("abcdefghij", 4, stop, out stop));
         Assert.Equal("abcd", StringParser.GetPagedText("abcdefghij", 4, 0, out stop, ";"));
         Assert.Equal(4, stop);
+        // A line break only at the piece's start is no place to cut.
+        Assert.Equal("\nabc", StringParser.GetPagedText("\nabcdefgh", 4, 0, out stop));
+        Assert.Equal(4, stop);
         Assert.Equal("a;b;", StringParser.GetPagedText("a;b;cdef", 5, 0, out stop, ";"));
     }
 

@@ -177,12 +177,10 @@ namespace WebUtils
 					// falls after the last line break that fits.
 					stop = txt.LastIndexOfAny(_Enter, start + cSize -1, cSize);
 					// A line break found exactly at start leaves no earlier break to cut on, so
-					// the whole remainder is returned.
+					// the piece is cut hard as when no break is found.
 					if(start == stop)
 					{
-						ret = txt.Substring(start, txt.Length - start);
-						stop = txt.Length;
-						return ret;
+						stop = -1;
 					}
 				}
 				
