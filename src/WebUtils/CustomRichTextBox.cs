@@ -181,11 +181,8 @@ namespace WebUtils
                     gThis = Graphics.FromHdc(dcThis);
                     if (gThis != null)
                     {
-                        using (StringFormat sf = new StringFormat(StringFormatFlags.NoClip))
-                        {
-                            sf.Alignment = StringAlignment.Center;
-                            gThis.DrawString(_OverlayedText, f, sb, new RectangleF(new Point(ClientRectangle.X, ClientRectangle.Y + ClientRectangle.Height / 2), new SizeF(ClientRectangle.Width, ClientRectangle.Height / 2)), sf);
-                        }
+                        // The centred, unclipped format made in the constructor serves every paint.
+                        gThis.DrawString(_OverlayedText, f, sb, new RectangleF(new Point(ClientRectangle.X, ClientRectangle.Y + ClientRectangle.Height / 2), new SizeF(ClientRectangle.Width, ClientRectangle.Height / 2)), sf);
                     }
                 }
                 finally
