@@ -94,10 +94,10 @@ static class Program
         timer.Tick += (sender, e) =>
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                foreach (Button yes in form.Controls.OfType<Button>().Where(b => b.Text == "Yes" || b.Text == "OK").ToArray())
+                foreach (Button button in form.Controls.OfType<Button>().Where(b => b.Text == "Yes" || b.Text == "OK").ToArray())
                 {
                     shown = true;
-                    yes.PerformClick();
+                    button.PerformClick();
                 }
         };
         timer.Start();
