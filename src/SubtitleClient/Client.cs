@@ -126,8 +126,7 @@ namespace SubtitleClient
                     // step runs only when destinationFolder differs from file.
                     if (destinationFolder == string.Empty)
                     {
-                        string x = Path.GetDirectoryName(file);
-                        destinationFolder = x;
+                        destinationFolder = Path.GetDirectoryName(file);
                     }
                     MovieFile movieFile = new MovieFile();
                     movieFile.filename = file;
@@ -140,19 +139,18 @@ namespace SubtitleClient
                         throw new Exception(string.Format("No such file or directory '{0}'", file));
                     if (destinationFolder == string.Empty)
                     {
-                        string x = file;
-                        destinationFolder = x;
+                        destinationFolder = file;
                     }
 
                     // movieFormats is public and set from outside. It must be non-null and hold
                     // extensions without dots, because "*." is prepended to each one.
                     foreach (string format in movieFormats)
                     {
-                        foreach (string filename_ in Directory.GetFiles(file, "*." + format, recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
+                        foreach (string filename in Directory.GetFiles(file, "*." + format, recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
                         {
 
                             MovieFile movieFile = new MovieFile();
-                            movieFile.filename = filename_;
+                            movieFile.filename = filename;
                             movieFile.getOldSubtitle(_movieExtensions, theLangMap, languages);
                             // Videos that already have a local subtitle are skipped only in folder
                             // mode; a single file is always kept.
@@ -168,11 +166,9 @@ namespace SubtitleClient
                 worker.ReportProgress(0, string.Format("Calculating moviehash ..."));
                 // 3-letter coded languages
                 string[] tempLanguageFlags = convertLanguageTo3(languages).Split(',');
-                List<string> languageCompare = new List<string>(tempLanguageFlags);
-                List<string> tempLanguageCode = new List<string>(languages.Split(','));
 
                 int counter = 0;
-                List<List<lMovieInfo>> temp = new List<List<lMovieInfo>>();
+                List<List<lMovieInfo>> batches = new List<List<lMovieInfo>>();
                 foreach (MovieFile movieFile in movieFiles)
                 {
                     List<lMovieInfo> movieList = new List<lMovieInfo>();
@@ -194,7 +190,7 @@ namespace SubtitleClient
                                 // sent as batches of 40, 40 and 10.
                                 if (movieList.Count >= 40)
                                 {
-                                    temp.Add(movieList);
+                                    batches.Add(movieList);
                                     movieList = new List<lMovieInfo>();
                                 }
                                 lMovieInfo tempMovie = new lMovieInfo();
@@ -203,7 +199,7 @@ namespace SubtitleClient
                                 // matches search results back to videos by MovieFile.hash ==
                                 // oSubInfo.MovieHash.
                                 movieFile.hash = movieHash;
-                                tempMovie.moviehash = movieHash = movieFile.hash;
+                                tempMovie.moviehash = movieHash;
                                 tempMovie.moviebytesize = movieBytesize;
                                 movieList.Add(tempMovie);
                                 counter++;
@@ -217,7 +213,7 @@ namespace SubtitleClient
                     }
                     if (movieList.Count > 0)
                     {
-                        temp.Add(movieList);
+                        batches.Add(movieList);
                     }
                 }
                 // Zero entries means no file was hashed, or the folder was empty; this aborts
@@ -247,7 +243,7 @@ namespace SubtitleClient
                         new SearchObject();
 
                         List<oSubInfo> searchSubtitlesList = new List<oSubInfo>();
-                        foreach (List<lMovieInfo> sublist in temp)
+                        foreach (List<lMovieInfo> sublist in batches)
                         {
                             // A failed batch is reported and skipped, so results from the other
                             // batches are still used.
@@ -437,10 +433,10 @@ namespace SubtitleClient
                 }
                 List<string> list = new List<string>(args);
                 // Flags are lower-cased, so upper-case flags are recognized too.
-                list = list.ConvertAll(_);
+                list = list.ConvertAll(LowerCaseFlag);
                 bool recursive = false, deleteUnknown = false, deleteOldestArchive = false;
                 bool keepOriginal = false, keepOnlyWithMatchingSubtitle = false;
-                string saveFormat = string.Empty, language = string.Empty;
+                string destinationFolder = string.Empty, language = string.Empty;
                 string file = string.Empty;
                 bool extractToSourceFolder=false;
                 bool extractToSourceonFoundSubtitle = false;
@@ -451,7 +447,7 @@ namespace SubtitleClient
                     // flag means recursive.
                     if (arg.StartsWith("-r:"))
                     {
-                            saveFormat = arg.Replace("-r:", string.Empty);
+                            destinationFolder = arg.Replace("-r:", string.Empty);
                     }
                 }
 
@@ -474,7 +470,7 @@ namespace SubtitleClient
                 list.Remove("-del");
                 list.Remove("-et");
                 list.Remove("-da");
-                list.Remove("-r:" + saveFormat);
+                list.Remove("-r:" + destinationFolder);
 
                 // Either of the first two arguments may be the path; a directory is preferred over
                 // a file, and args[1] over args[0]. If neither exists, file stays empty and _Main
@@ -510,7 +506,7 @@ namespace SubtitleClient
                 // Arguments are passed by position in the order of _Main's parameter list
                 // (destinationFolder, languages, keepOriginal, deleteOldestArchive,
                 // onlyMissingSubtitles, deleteUnknown, runAfterSubtitleDownloaded, recursive, ...).
-                _Main(file, saveFormat, convertLanguage(language),
+                _Main(file, destinationFolder, convertLanguage(language),
                     keepOriginal, deleteOldestArchive, NoSubLangGiven, deleteUnknown, keepOnlyWithMatchingSubtitle,
                     recursive, extractToSourceonFoundSubtitle, extractToSourceFolder, 
                     worker, e
@@ -533,6 +529,6 @@ namespace SubtitleClient
         /// <summary>
         /// Lower-cases an argument; a "-r:" destination folder keeps its case.
         /// </summary>
-        static string _(string s) { return s.StartsWith("-r:") ? s : s.ToLower(); }
+        static string LowerCaseFlag(string s) { return s.StartsWith("-r:") ? s : s.ToLower(); }
     }
 }
