@@ -141,7 +141,6 @@ namespace WebUtils
                 // is the zero-based column, for example 57 - 50 = 7.
                 int lstart = ss - (int)SendMessage(hRefThis, EditMessages.EM_LINEINDEX, (IntPtr)(-1), IntPtr.Zero); //char index of current char within current line
                 int fvl = (int)SendMessage(hRefThis, EditMessages.EM_FIRSTVISIBLELINE, IntPtr.Zero, IntPtr.Zero);//first visible line
-                int vlc = this.Height / this.Font.Height; // number of visible lines
                 GetParent().SynchronizeText(et, lstart, fvl);
             }
             catch

@@ -163,9 +163,7 @@ namespace WebUtils
 				}
 				if(!string.IsNullOrEmpty(delim))
 				{
-					stop = start;
-					int newStart = start + cSize;
-					start = newStart;
+					start += cSize;
 					// LastIndexOf searches backward from start + cSize over cSize characters, so
 					// the delimiter is looked for within the current piece; for example start 0,
 					// size 100 searches indexes 100 down to 1.
@@ -500,8 +498,7 @@ namespace WebUtils
 					int end = sLower.LastIndexOf(i.cf(388079451));
 					if(end != -1)
 					{
-						string inner = sData.Substring(start, end - start);
-						return inner;
+						return sData.Substring(start, end - start);
 					}
 				}
 			}
@@ -905,8 +902,7 @@ namespace WebUtils
 		/// <returns></returns>
 		private bool FindTagIgnoreCase(string strTag)
 		{
-			bool bRtn=FindTag(strTag, true, false);
-			return bRtn;
+			return FindTag(strTag, true, false);
 		}
 
 		/// <summary>
@@ -916,15 +912,12 @@ namespace WebUtils
 		/// <returns></returns>
 		public bool skipToEndOf(string strString)
 		{
-			bool bRtn=
-				FindTag(strString,false,true);
-			return bRtn;
+			return FindTag(strString,false,true);
 		}
 
 		private bool SkipToEndOflTag(string strTag)
 		{
-			bool bRtn=FindTag(strTag, true, true);
-			return bRtn;
+			return FindTag(strTag, true, true);
 		}
 
 		private bool FindTag(string strTag, bool bIgnoreCase, bool bEndOfTag)

@@ -34,8 +34,7 @@ namespace WebUtils
                 {
                     if (MyMatch.Groups[MatchName].Success)
                     {
-                        string strResult = MyMatch.Groups[MatchName].Value;
-                        strReturn = strResult;
+                        strReturn = MyMatch.Groups[MatchName].Value;
                     }
                 }
             }
