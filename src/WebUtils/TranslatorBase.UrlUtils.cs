@@ -21,13 +21,5 @@ namespace WebUtils
 				return HttpUtility.UrlEncode(strText, encoding);
 			}
 		}
-
-		internal sealed partial class Catalog
-		{
-			private static Catalog jv()
-			{
-				return new Catalog();
-			}
-		}
 	}
 }

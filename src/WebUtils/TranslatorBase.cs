@@ -26,7 +26,7 @@ namespace WebUtils
 		/// </summary>
 		public static readonly string _fileLangLoc = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Lang.xml");
 
-		private static string[] ShrinkColumns;
+		private static string[] OriginalTableNames;
 
 		private string m_strUserAgent;
 
@@ -61,13 +61,13 @@ namespace WebUtils
 		public static void ShrinkDataSet(DataSet dataset)
 		{
 			// Original table names are kept in a static array sized for the data set in hand.
-			ShrinkColumns = new string[dataset.Tables.Count];
+			OriginalTableNames = new string[dataset.Tables.Count];
 
 			char index = 'A';
 			for(int iTable = 0; iTable < dataset.Tables.Count; iTable++)
 			{
 				DataTable table = dataset.Tables[iTable];
-				ShrinkColumns[iTable] = table.TableName;
+				OriginalTableNames[iTable] = table.TableName;
 				// Tables become FA, FB, and so on, and columns Fa, Fb, and so on; the original
 				// column name is kept in Caption so RestoreDataSet can put it back.
 				table.TableName = string.Format("F{0}", index++);
@@ -90,7 +90,7 @@ namespace WebUtils
 				DataTable table = dataset.Tables[iTable];
 				// This reads the names saved by the last ShrinkDataSet call, matched by table
 				// index.
-				table.TableName = ShrinkColumns[iTable];
+				table.TableName = OriginalTableNames[iTable];
 				foreach(DataColumn column in table.Columns)
 				{
 					column.ColumnName = column.Caption;
@@ -340,7 +340,7 @@ namespace WebUtils
 
 			/// Create the HTTP request object.
 			HttpWebRequest ser =
-				createHttpWebReponse();
+				createHttpWebRequest();
 
 			/// Clear out any earlier response data.
 			m_strExceptions =
@@ -349,12 +349,12 @@ namespace WebUtils
 				string.Empty;
 
 			/// Send the request to the Web site
-			HttpWebResponse reponse = null;
+			HttpWebResponse response = null;
 			try
 			{
 				// The time is taken before sending so the next wait is measured from this request.
 				m_lastTime = DateTime.Now;
-				reponse = (HttpWebResponse)ser.GetResponse();
+				response = (HttpWebResponse)ser.GetResponse();
 			}
 			catch (Exception ex)
 			{
@@ -371,20 +371,20 @@ namespace WebUtils
 			}
 			finally
 			{
-				if (null != reponse)
+				if (null != response)
 				{
 					m_httpStatusCode =
-						reponse.StatusCode;
+						response.StatusCode;
 				}
 			}
 
 			/// Read the response from the site.
-			Stream strearm;
+			Stream stream;
 			StreamReader sr;
 			try
 			{
-				strearm = reponse.GetResponseStream();
-				sr = new StreamReader(strearm);
+				stream = response.GetResponseStream();
+				sr = new StreamReader(stream);
 				m_strContent =
 					sr.ReadToEnd();
 			}
@@ -395,7 +395,7 @@ namespace WebUtils
 			finally
 			{
 				// Closing the response closes its stream and frees the connection.
-				reponse.Close();
+				response.Close();
 			}
 				
 			/// Indicate pass or failure.
@@ -403,10 +403,10 @@ namespace WebUtils
 		}
 
 		/// <summary>
-		/// Creates the HttpWebReponse for the Url and RequestedHeaders properties.
+		/// Creates the HttpWebRequest for the Url and RequestedHeaders properties.
 		/// </summary>
-		/// <returns>HttpWebReponse object or null.</returns>
-		private HttpWebRequest createHttpWebReponse()
+		/// <returns>HttpWebRequest object or null.</returns>
+		private HttpWebRequest createHttpWebRequest()
 		{
 		
 			// The URL's {0} and {1} take the source and target language.
@@ -483,7 +483,7 @@ namespace WebUtils
 
 			static Catalog()
 			{
-				_lazyInstance = new Lazy<Catalog>(new Func<Catalog>(jv));
+				_lazyInstance = new Lazy<Catalog>(CreateInstance);
 				_default = new Catalog();
 				_entries = new string[]
 				{
@@ -497,6 +497,11 @@ namespace WebUtils
 					i.cf(388078216), i.cf(388078230), i.cf(388078236), i.cf(388078250)
 				};
 				_initialized = true;
+			}
+
+			private static Catalog CreateInstance()
+			{
+				return new Catalog();
 			}
 
 			internal sealed class CharBuffer
