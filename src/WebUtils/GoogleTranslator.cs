@@ -21,7 +21,7 @@ namespace WebUtils
     public partial class GoogleTranslator : TranslatorBase
     {
         private static CustomerAssistant s_customerassistant;
-        private string m_strContent = string.Empty;
+        private string m_strRequestText = string.Empty;
         private string output = string.Empty;
 
         internal GoogleTranslator(string strFromLang, string strToLang)
@@ -255,15 +255,15 @@ namespace WebUtils
                 // The API mode wants HTML breaks. The mobile page mode wants CRLF already
                 // percent-encoded, because GetPostData inserts the content there without encoding
                 // it again.
-                m_strContent = _bUseGoogleApi
+                m_strRequestText = _bUseGoogleApi
                     ? strText.Replace("\r\n", "<BR>")
                     : strText.Replace("\r\n", "%0D%0A");
 
                 // If Google has equal this string in a portion get in an index exceptions
-                string trim = m_strContent.Trim();
+                string trim = m_strRequestText.Trim();
                 // Text that is whitespace only or a single character is returned as it is, without
                 // a request.
-                if (trim.Length == 0 || m_strContent.Length < 2)
+                if (trim.Length == 0 || m_strRequestText.Length < 2)
                 {
                     return output = strText;
                 }
@@ -332,7 +332,7 @@ namespace WebUtils
                 int i = 0; 
                 // Leading line feeds of the sent content are put back on the front of the output,
                 // one for each consecutive '\n' at the start.
-                while (i < m_strContent.Length && m_strContent[i++] == '\n')
+                while (i < m_strRequestText.Length && m_strRequestText[i++] == '\n')
                 {
                     output = '\n' + output;
                 }
@@ -358,17 +358,15 @@ namespace WebUtils
         /// When both named groups matched, the lower and upper text are joined by CRLF. Otherwise
         /// the match text is kept unchanged.
         /// </summary>
-        private static string LoweringCaseToUpper(Match m) {
-            string result;
+        private static string JoinLowerAndUpper(Match m) {
             string strValue = m.Value;
             try
             {
                 if (m.Groups["lower"].Success && m.Groups["upper"].Success)
                     strValue = string.Format("{0}\r\n{1}", m.Groups["lower"].Value, m.Groups["upper"].Value);
-                result = strValue;
             }
-            catch { result = strValue; }
-            return result;
+            catch { }
+            return strValue;
         }
 
         /// <summary>
@@ -378,7 +376,7 @@ namespace WebUtils
         public static XmlDocument GetAvailableLanguagesAsXML()
         {
             const string translateGoogApiUrl2 = "http://translate.google.com/m?sl={0}&tl={1}&hl=en&ie=UTF-8&prev=_m";
-            string strSending = string.Empty;
+            string strPage = string.Empty;
             string newLanguageList = null;
             XmlDocument Xdoc = null;
             try
@@ -386,15 +384,15 @@ namespace WebUtils
 
                 using (WebClient webClient = new WebClient())
                 {
-                    strSending = webClient.DownloadString(string.Format(translateGoogApiUrl2, "auto", "en"));
+                    strPage = webClient.DownloadString(string.Format(translateGoogApiUrl2, "auto", "en"));
                     // Only the page text between these two literal markers is kept. An empty
                     // result skips straight to the fallback document in finally.
-                    newLanguageList = StringParser.ExtractDelimitedString("<a class=\"new sls\">", "<option value=\"pt\">", strSending);
+                    newLanguageList = StringParser.ExtractDelimitedString("<a class=\"new sls\">", "<option value=\"pt\">", strPage);
                     if (!string.IsNullOrEmpty(newLanguageList))
                     {
                         // Turns a link text followed by a "new" link into "lower CRLF upper" pairs
                         // before the text is wrapped into XML.
-                        newLanguageList = Regex.Replace(newLanguageList, "\\>(?<lower>[\\w|+|/]+)\\</a\\>[\\r|\\n|\\s]*\\<a class\\=\"new\"\\>(?<upper>[\\w]+)", LoweringCaseToUpper);
+                        newLanguageList = Regex.Replace(newLanguageList, "\\>(?<lower>[\\w|+|/]+)\\</a\\>[\\r|\\n|\\s]*\\<a class\\=\"new\"\\>(?<upper>[\\w]+)", JoinLowerAndUpper);
                         newLanguageList = newLanguageList.Replace("_", string.Empty);
 
                         string strXML = string.Format("<Translator><Services2003>{0}</Services2003></Translator>", newLanguageList);
@@ -467,12 +465,12 @@ namespace WebUtils
                 // The API mode URL-encodes the content here. The other mode uses it as already
                 // prepared in Translate.
                 SendData = string.Format("sl={0}&tl={1}&text={2}",
-                                         FromLang, ToLang, TranslatorBase.UrlUtils.UrlEncode(m_strContent));
+                                         FromLang, ToLang, TranslatorBase.UrlUtils.UrlEncode(m_strRequestText));
             }
             else
             {
                 SendData = string.Format("sl={0}&tl={1}&prev=%2Fm&ie=UTF-8&js=n&q={2}",
-                                         FromLang, ToLang, m_strContent);
+                                         FromLang, ToLang, m_strRequestText);
             }
             return SendData;
         }
@@ -514,7 +512,7 @@ namespace WebUtils
             MatchCollection matches = regex.Matches(Content);
             new StringParser(Content);
             // The capacity is only a size hint taken from twice the input length.
-            var builder = new StringBuilder(m_strContent.Length * 2);
+            var builder = new StringBuilder(m_strRequestText.Length * 2);
             foreach (Match match in matches)
             {
                 if (match.Success && match.Groups["upper"].Success)
